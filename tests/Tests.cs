@@ -41,7 +41,12 @@ namespace eFÜ.Tests
                 client.Send(new byte[2], 2);
                 Assert.False(empfangen.TryTake(out _, 500));
             }
-            new UdpClient(4400).Close();
+            using (var belegt = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
+            {
+                belegt.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, false);
+                belegt.Bind(new IPEndPoint(IPAddress.Any, 4400));
+                Assert.Throws<SocketException>(() => new Broadcast_Server(true));
+            }
         }
 
         [Fact]

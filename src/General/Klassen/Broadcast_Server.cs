@@ -27,7 +27,9 @@ namespace eFÜ.General.Klassen
                 UDPThread.Start();
             }
             catch
-            { }
+            {
+                throw;
+            }
         }
 
         public Broadcast_Server()
