@@ -17,10 +17,10 @@ namespace eFÜ.General.Klassen
 
         public Verschlüsslung(string password)
         {
-            var saltValueBytes = Encoding.UTF8.GetBytes(password);
-            var passwordBytes = Encoding.UTF8.GetBytes(SaltValue);
+            var passwordBytes = Encoding.UTF8.GetBytes(password);
+            var saltValueBytes = Encoding.UTF8.GetBytes(SaltValue);
 
-            _DeriveBytes = new Rfc2898DeriveBytes(saltValueBytes, passwordBytes, PasswordIterations);
+            _DeriveBytes = new Rfc2898DeriveBytes(passwordBytes, saltValueBytes, PasswordIterations);
 
             _InitVectorBytes = Encoding.UTF8.GetBytes(InitVector);
             _KeyBytes = _DeriveBytes.GetBytes(256 / 8);
