@@ -40,7 +40,6 @@ namespace eFÜ.General.Klassen
         {
             running = false;
             udpClient.Client.Close();
-            return;
         }
 
         #endregion New / Close
