@@ -66,8 +66,8 @@ namespace eFÜ.General.Klassen
                 {
                     IPServer = string.Empty;
                     var remoteIpEndPoint = new IPEndPoint(IPAddress.Any, 4400);
-                    var b = udpClient.Receive(ref remoteIpEndPoint);
-                    IPServer = Encoding.Unicode.GetString(b);
+                    var receivedBytes = udpClient.Receive(ref remoteIpEndPoint);
+                    IPServer = Encoding.Unicode.GetString(receivedBytes);
                     EReceived();
                 }
                 catch
